@@ -1,4 +1,3 @@
-using ByteConverters;
 using System;
 using System.Collections.Generic;
 using System.Linq;

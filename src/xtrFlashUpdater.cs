@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using Tftp.Net;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Text.RegularExpressions;
