@@ -227,10 +227,11 @@ namespace MineNo
 
             ushort[] new_block = new UInt16[new_block_size];
 
-            // Old word k lands at new index k + 1, leaving index 0 for the checksum.
+            // Old word k lands at new index k + 1, leaving index 0 for the checksum; the zero-fill
+            // starts after the last copied word.
             old_block.CopyTo(new_block, 1);
 
-            for (int i = old_block.Length; i != EepromInformation.GetSize(sector); ++i)
+            for (int i = old_block.Length + 1; i != EepromInformation.GetSize(sector); ++i)
             {
                 new_block[i] = 0x0000;
             }

@@ -273,8 +273,10 @@ namespace MineNo
 
             // file stream
             reader.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
+            // The same records as programFlash sends: those addressed 0x2000 to 0x2FFF were not
+            // programmed, so they are not compared.
             var hexAddrsGroup =  from line in LinqToTextReader.AsEnumerable(reader).AsParallel()
-                                    where intelHexRecordInfo.Length(line) != 0 && line[9] != '2'
+                                    where intelHexRecordInfo.Length(line) != 0 && line[3] != '2'
                                     select new {Address= intelHexRecordInfo.Address(line),
                                                 Data = hexConverter.DataCompressor(line.Substring(9, intelHexRecordInfo.Length(line)*2))};
 
@@ -418,6 +420,10 @@ namespace MineNo
                 throw new NotSupportedException(string.Format("hex file version ({0}) is less than current firmware version({1}).",
                     hexVersion, firmwareVersion));
             }
+
+            // Every check has passed: move the EEPROM of older firmware to the new layout before
+            // the flash is rewritten.
+            adjustFlash(version, sp);
         }
         private void adjustFlash(string version, xtrSerialPort sp)
         {
@@ -588,7 +594,12 @@ namespace MineNo
             }
            
         }
-        public void verifyFlash()
+        /// <summary>
+        /// Compares the device's flash with the hex file, then closes the port opened by
+        /// eraseFlash and hides the bars.
+        /// </summary>
+        /// <returns>True when no byte read back differs from the file.</returns>
+        public bool verifyFlash()
         {
             // Open the text file using a stream reader.
             FileInfo fi;
@@ -622,10 +633,12 @@ namespace MineNo
             }
 
             displayStatusBars(Visibility.Visible);
+            bool verified;
             using (StreamReader reader = fi.OpenText())
             {
-                // The port is closed and the bars are hidden only after verification.
-                verifyFlash(reader, sp);
+                // The port is closed and the bars are hidden only after verification, whose
+                // result is returned last.
+                verified = verifyFlash(reader, sp);
             }
 
             try
@@ -642,6 +655,7 @@ namespace MineNo
             // Hide Status bars when done
             displayStatusBars(Visibility.Hidden);
 
+            return verified;
         }
 
 
