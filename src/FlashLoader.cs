@@ -93,7 +93,7 @@ namespace MineNo
                 if (this._SlaveFile != value)
                 {
                     this._SlaveFile = value;
-                    notifyPropertyChanged("SlaveFile");
+                    notifyPropertyChanged("slaveFile");
                 }
             }
         }
