@@ -13,6 +13,11 @@ namespace MineNo
         /// The "write memory" command name.
         /// </summary>
         private const string WriteCommand = "DIAG:MEM:WRITE";
+
+        /// <summary>
+        /// The most writes of one word before the write gives up.
+        /// </summary>
+        private const ushort MaxWriteAttempts = 8;
         #endregion
 
 
@@ -37,6 +42,7 @@ namespace MineNo
         public void WriteWordAt(ushort address, ushort data)
         {
             bool success = false;
+            ushort attempts = 0;
 
             // The read-back uses the same serial port as the write, so both share one link and its
             // timing.
@@ -54,8 +60,9 @@ namespace MineNo
                 // needs at least 4.8 s.
                 Thread.Sleep(150);
 
-                // The loop repeats the write until the word reads back equal. A reply that cannot
-                // be parsed throws UnableToReadEepromData out of the loop.
+                // The loop repeats the write until the word reads back equal, and throws
+                // SerialPortMaxRetriesException after MaxWriteAttempts writes that do not. A reply
+                // that cannot be parsed throws UnableToReadEepromData out of the loop.
                 if (reader.GetWordAt(address) == data)
                 {
                     success = true;
@@ -63,6 +70,11 @@ namespace MineNo
                 else
                 {
                     success = false;
+
+                    if (++attempts == MaxWriteAttempts)
+                    {
+                        throw new SerialPortMaxRetriesException();
+                    }
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace MineNo
         /// </summary>
         private const UInt16 MaxRebootRetryAttemps = 2;
 
-        public JALVOVEXSerialPort(string comPortName, Int16 baudRate)
+        public JALVOVEXSerialPort(string comPortName, Int32 baudRate)
             : base(comPortName, baudRate, parity, dataBits, stopBits)
         {
             this.Encoding = System.Text.Encoding.ASCII;
@@ -79,8 +79,7 @@ namespace MineNo
             ASCIIEncoding encoder = new ASCIIEncoding();
             byte[] sendMe = encoder.GetBytes(text);
             UInt16 retries = 0;
-            // Index is 16-bit, so text longer than 65535 characters cannot be stepped through.
-            UInt16 index = 0;
+            Int32 index = 0;
             retries = 0;
 
             while (index != text.Length)
@@ -102,7 +101,7 @@ namespace MineNo
             }
         }
 
-        private bool sendByteWithAck(byte[] sendMe, UInt16 index)
+        private bool sendByteWithAck(byte[] sendMe, Int32 index)
         {
             bool success;
             try

@@ -512,6 +512,9 @@ namespace MineNo
             }
 
 
+            // A port left open by an earlier run that failed is closed before it is replaced.
+            sp?.Close();
+
             // Open serial port
             try
             {

@@ -35,16 +35,16 @@ namespace MineNo
 
         public bool NewLineForWrite { get; set; }
         #region xtrSerialPort Methods
-        public new string ReadLine()
+        public string ReadLine(string newLine = "\r")
         {
-            // The terminator is reset to "\r" on every call, so any NewLine set earlier does not
-            // carry into the read.
+            // NewLine is reset to "\r" on every call, so a NewLine set earlier does not carry into
+            // later writes. The read stops at newLine, "\r" unless the caller names another.
             NewLine = "\r";
             string return_string;
 
             try
             {
-                return_string = base.ReadLine();
+                return_string = ReadTo(newLine);
             }
             catch(InvalidOperationException e)
             {
@@ -122,7 +122,7 @@ namespace MineNo
                 {
                     // Responses from SDS is delimited with a '\r\n'
                     NewLine = "\r\n";
-                    response_string = ReadLine();
+                    response_string = ReadLine(NewLine);
                     NewLine = newLine;
                 }
                 catch (SerialPortTimeoutException)

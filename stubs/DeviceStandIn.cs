@@ -34,6 +34,11 @@ namespace MineNo.Stubs
         /// </summary>
         public readonly byte[] Flash = new byte[0x10000];
 
+        /// <summary>
+        /// While set, EEPROM writes are dropped, as in a write-protected block.
+        /// </summary>
+        public bool WriteProtected;
+
         private readonly FileStream master;
 
         /// <summary>
@@ -136,7 +141,7 @@ namespace MineNo.Stubs
 
                 send(address < Eeprom.Length ? $"0x{address & 0xFF:X2}= #h{Eeprom[address]:X4}\r\n" : "-222,\"Data out of range\"\r\n");
             }
-            else if (write_match.Success)
+            else if (write_match.Success && !WriteProtected)
             {
                 Eeprom[Convert.ToInt32(write_match.Groups[1].Value, 16)] = Convert.ToUInt16(write_match.Groups[2].Value, 16);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using MineNo.Stubs;
 using Xunit;
 
@@ -59,12 +60,20 @@ namespace MineNo.Tests
             Assert.Equal(0, device.Eeprom[EepromInformation.GetAddress(EepromSectors.ConfigurationBlock) + 10]);
         }
 
-        [Fact]
-        public void EepromReaderRefusesAReplyWithoutTheWord()
+        [Fact(Timeout = 60000)]
+        public async Task EepromReadsWholeRepliesAndFailsOnAWordItCannotReadOrWrite()
         {
+            device.Eeprom[0x10] = 0x1234;
+
             using (xtrSerialPort port = openPort())
             {
+                // Each reply ends in "\r\n"; the "\n" of one must not begin the next.
+                Assert.Equal("0x10= #h1234", port.sendSCPICommand("DIAG:MEM:READ #h0010"));
+                Assert.Equal("0x10= #h1234", port.sendSCPICommand("DIAG:MEM:READ #h0010"));
                 Assert.Throws<UnableToReadEepromData>(() => new EepromReader(port).GetWordAt(0x400));
+
+                device.WriteProtected = true;
+                await Assert.ThrowsAsync<SerialPortMaxRetriesException>(() => Task.Run(() => new EepromWriter(port).WriteWordAt(0x10, 0)));
             }
         }
 
