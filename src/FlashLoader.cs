@@ -317,9 +317,7 @@ namespace MineNo
         {
 
             //  Is the slave hex file specified and does it exist?
-            Boolean bob = (!programmingSlave || File.Exists(slaveFile));
-
-            return bob;
+            return (!programmingSlave || File.Exists(slaveFile));
         }
 
         public bool atLeastOneTaskToPerform()
@@ -369,7 +367,7 @@ namespace MineNo
                 // Numbers the errors from 1, for example "1) first\n2) second".
                 for (UInt16 i = 0; i != errors.Count; i++)
                 {
-                    returnString.AppendFormat("{0}) {1}\n", i + 1, (string)errors[i]);
+                    returnString.AppendFormat("{0}) {1}\n", i + 1, errors[i]);
                 }
 
                 // Removes the newline after the last entry.

@@ -217,7 +217,7 @@ namespace MineNo
             // only while every element stays at or below 0xFF.
             foreach (ushort by in usrarea_footprint_erase)
             {
-                string chr = Convert.ToString(by.ToString("X"));
+                string chr = by.ToString("X");
                 if (chr.Length == 1)
                     chr = "0" + chr;
                 usrarea_cmd += (chr);
@@ -235,7 +235,7 @@ namespace MineNo
             usrarea_cmd = string.Empty;
             foreach (ushort by in core_footprint_erase)
             {
-                string chr = Convert.ToString(by.ToString("X"));
+                string chr = by.ToString("X");
                 if (chr.Length == 1)
                     chr = "0" + chr;
                 usrarea_cmd += (chr);
@@ -341,7 +341,7 @@ namespace MineNo
 
             if (oldMatch.Success)
             {
-                versionString = convertOldFormatToVersion((string)oldMatch.Groups["version"].Value);
+                versionString = convertOldFormatToVersion(oldMatch.Groups["version"].Value);
             }
             else if (matches.Success)
             {
