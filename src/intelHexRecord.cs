@@ -182,8 +182,8 @@ namespace MineNo
         {
             StringBuilder sb = new StringBuilder(string.Empty);
 
-            // Character 58 is the ':' record start mark.
-            sb.Append((char)58);
+            // ':' is the record start mark.
+            sb.Append(':');
             // The field order is length, address, type, optional subfunction, data, then checksum.
             // The device parses the fields by position.
             sb.Append(Length);

@@ -246,10 +246,10 @@ namespace MineNo
         {
             reader.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
             // Zero-length records such as the end-of-file record are dropped, because one is sent
-            // explicitly after the data. Character 3 is the first hex digit of the record address,
-            // so records addressed 0x2000 to 0x2FFF are never sent.
+            // explicitly after the data. The character at AddressIndex is the first hex digit of
+            // the record address, so records addressed 0x2000 to 0x2FFF are never sent.
             var programBinaryLines= from f in LinqToTextReader.AsEnumerable(reader).AsParallel()
-                             where intelHexRecordInfo.Length(f) != 0 && f[3] != '2'
+                             where intelHexRecordInfo.Length(f) != 0 && f[intelHexRecordInfo.AddressIndex] != '2'
                              orderby intelHexRecordInfo.Address(f)
                              select f;
             var programLineArray = programBinaryLines.ToArray();
@@ -265,7 +265,7 @@ namespace MineNo
             }
             // This is the Intel HEX end-of-file record. It marks the end of programming after all
             // data records.
-            sp.transmitCommand(":00000001FF");
+            sp.transmitCommand(intelHexRecordInfo.EOFRecord);
         }
         protected bool verifyFlash(StreamReader reader, xtrSerialPort sp)
         {
@@ -276,9 +276,9 @@ namespace MineNo
             // The same records as programFlash sends: those addressed 0x2000 to 0x2FFF were not
             // programmed, so they are not compared.
             var hexAddrsGroup =  from line in LinqToTextReader.AsEnumerable(reader).AsParallel()
-                                    where intelHexRecordInfo.Length(line) != 0 && line[3] != '2'
+                                    where intelHexRecordInfo.Length(line) != 0 && line[intelHexRecordInfo.AddressIndex] != '2'
                                     select new {Address= intelHexRecordInfo.Address(line),
-                                                Data = hexConverter.DataCompressor(line.Substring(9, intelHexRecordInfo.Length(line)*2))};
+                                                Data = hexConverter.DataCompressor(line.Substring(intelHexRecordInfo.DataIndex, intelHexRecordInfo.Length(line)*2))};
 
             // Flattens each record into one entry per data element. The addresses count up from
             // the record address, so a 3-element record at 0x0100 yields 0x0100, 0x0101 and
