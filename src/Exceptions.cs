@@ -1,10 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.IO.Ports;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
 
 
 namespace MineNo
