@@ -43,7 +43,6 @@ namespace MineNo
         public void sendAndWaitForAck(string command, string expectedAcknowledge)
         {
             bool ackReceived = false;
-            string receivedAcknowledge;
             UInt16 retries = 0;
 
             while (ackReceived == false)
@@ -56,7 +55,7 @@ namespace MineNo
 
                 try
                 {
-                    receivedAcknowledge = ReadTo(expectedAcknowledge);
+                    ReadTo(expectedAcknowledge);
                     ackReceived = true;
                 }
                 catch (SerialTimeoutForAcknowledgement)
@@ -80,7 +79,6 @@ namespace MineNo
             byte[] sendMe = encoder.GetBytes(text);
             UInt16 retries = 0;
             Int32 index = 0;
-            retries = 0;
 
             while (index != text.Length)
             {

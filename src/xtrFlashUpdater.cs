@@ -201,7 +201,6 @@ namespace MineNo
         }
         protected void eraseFlash(StreamReader reader, xtrSerialPort sp)
         {
-            FlashRemapper_219 flashRemapper = new FlashRemapper_219(null);
             // Laid out as an Intel HEX record: byte count 3, two address bytes, record type 03,
             // three data bytes, then a checksum. The last element is a placeholder that is
             // overwritten with the checksum.
