@@ -121,7 +121,7 @@ namespace MineNo
         /// The wrappers turn SerialPort exceptions into UpdaterException types so callers can show
         /// them with displayError.
         /// </summary>
-        public void Write(byte[] buffer, int offset, int count)
+        public new void Write(byte[] buffer, int offset, int count)
         {
             try
             {
@@ -137,7 +137,7 @@ namespace MineNo
             }
         }
 
-        public void Write(string text)
+        public new void Write(string text)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace MineNo
         /// A read timeout becomes SerialTimeoutForAcknowledgement, which is the only exception the
         /// retry loops catch.
         /// </summary>
-        public string ReadTo(string value)
+        public new string ReadTo(string value)
         {
             string data;
 
